@@ -257,7 +257,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 			aclEntry.setConfigureRealm(canChangeConfig);
 			aclEntry.setManageChannels(canManageChannels);
 			aclEntry.setManageJoins(canManageJoins);
-			aclEntry.setManageJoins(canManageRealm);
+			aclEntry.setManageRealm(canManageRealm);
 			aclEntry.setOverrideConnectionCount(canOverrideConnections);
 		}
 		

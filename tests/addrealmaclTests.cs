@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace com.lanritro.nirvana.nAdminAPI.apps.tests
+{
+	/// <summary>Runs naddrealmacl as a user runs it, on realm files in a temporary folder</summary>
+	public class addrealmaclTests : IDisposable
+	{
+		/// <summary>The folder that REALMS_DIR names</summary>
+		private readonly String dir = Directory.CreateTempSubdirectory().FullName;
+
+		public void Dispose()
+		{
+			Directory.Delete(dir, true);
+		}
+
+		/// <summary>Writes the realm file for nsp://localhost:port</summary>
+		private void realm(int port, params String[] lines)
+		{
+			File.WriteAllLines(Path.Combine(dir, "localhost_" + port), lines);
+		}
+
+		/// <summary>Reads the realm file for nsp://localhost:port</summary>
+		private String[] read(int port)
+		{
+			return File.ReadAllLines(Path.Combine(dir, "localhost_" + port));
+		}
+
+		/// <summary>Runs the program, and returns its exit code and what it printed</summary>
+		private (int, String) run(params String[] args)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+			info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "naddrealmacl.dll"));
+			foreach (String arg in args)
+			{
+				info.ArgumentList.Add(arg);
+			}
+			info.Environment["REALMS_DIR"] = dir;
+			using (Process process = Process.Start(info))
+			{
+				String output = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				return (process.ExitCode, output);
+			}
+		}
+
+		[Fact]
+		public void addsOneEntryWithTheNamedPermissions()
+		{
+			realm(9000, "name root", "acl *@* realm_admin");
+			(int code, String output) = run("nsp://localhost:9000", "bob", "hostA", "list_acl", "manage_joins", "manage_realm");
+			Assert.Equal(0, code);
+			Assert.Equal(new[] { "name root", "acl *@* realm_admin", "acl bob@hostA list_acl manage_joins manage_realm" }, read(9000));
+			Assert.Contains("Added ACL for root", output);
+			Assert.Contains("List ACL               : True", output);
+			Assert.Contains("Set ACL                : False", output);
+			Assert.Contains("Manage joins           : True", output);
+			Assert.Contains("Manage realm           : True", output);
+		}
+
+		[Fact]
+		public void errorPathsAddNothing()
+		{
+			String[] unauthorised = { "name root", "acl *@* list_acl", "acl " + Environment.UserName + "x@* realm_admin" };
+			realm(9000, unauthorised);
+			Assert.Contains("User not authorised on this node nsp://localhost:9000", run("nsp://localhost:9000", "bob", "hostA", "full").Item2);
+			Assert.Equal(unauthorised, read(9000));
+
+			realm(9001, "name root", "acl *@* full");
+			Assert.Contains("Illegal ACL subject '@hostA'", run("nsp://localhost:9001", "", "hostA", "full").Item2);
+			Assert.Equal(new[] { "name root", "acl *@* full" }, read(9001));
+
+			run("nsp://localhost:9001", "bob", "hostA", "list_acl");
+			Assert.Contains("Realm root already has an ACL entry for bob@hostA", run("nsp://localhost:9001", "bob", "hostA", "full").Item2);
+			Assert.Equal(new[] { "name root", "acl *@* full", "acl bob@hostA list_acl" }, read(9001));
+
+			Assert.Contains("Could not connect to nsp://localhost:9009", run("nsp://localhost:9009", "bob", "hostA", "full").Item2);
+		}
+	}
+}
