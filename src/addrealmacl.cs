@@ -150,7 +150,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 					// This prints the flags parsed from the arguments, not permissions read back
 					// from the server.
 					dump();
-					return traverse(rn);
+					traverse(rn);
 				}
 				else if (o is nContainer)
 				{

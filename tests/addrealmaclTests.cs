@@ -79,5 +79,23 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 
 			Assert.Contains("Could not connect to nsp://localhost:9009", run("nsp://localhost:9009", "bob", "hostA", "full").Item2);
 		}
+
+		[Fact]
+		public void recursiveAddReachesEveryRealmOfTheNamespace()
+		{
+			realm(9000, "name root", "acl *@* realm_admin", "node nsp://localhost:9001", "node nsp://localhost:9003", "node nsp://localhost:9002 eu/west");
+			realm(9001, "name A", "node nsp://localhost:9011");
+			realm(9011, "name A1");
+			realm(9003, "name C", "acl bob@hostA full");
+			realm(9002, "name B");
+			String output = run("nsp://localhost:9000", "bob", "hostA", "list_acl", "-r").Item2;
+			foreach (int port in new[] { 9000, 9001, 9011, 9002 })
+			{
+				Assert.Equal("acl bob@hostA list_acl", read(port).Last());
+			}
+			Assert.Equal(new[] { "name C", "acl bob@hostA full" }, read(9003));
+			int refusal = output.IndexOf("Realm C already has an ACL entry for bob@hostA");
+			Assert.InRange(refusal, 0, output.IndexOf("Added ACL for B"));
+		}
 	}
 }
