@@ -390,7 +390,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 		{
 			System.Console.WriteLine("Usage ...\n");
 			// The words listed here must match the strings compared in getOptions exactly.
-			System.Console.WriteLine("naddrealmacl <rname> <user> <host> [-r] [list_acl] [modify_acl] [full] [access_realm] [realm_admin] [realm_config] [manage_channels] [manage_joins] [override_connections]\n");
+			System.Console.WriteLine("naddrealmacl <rname> <user> <host> [-r] [list_acl] [modify_acl] [full] [access_realm] [realm_admin] [realm_config] [manage_channels] [manage_joins] [manage_realm] [override_connections]\n");
 			System.Console.WriteLine("<Required Arguments> \n");
 			System.Console.WriteLine("<rname> - the rname of the server to connect to");
 			System.Console.WriteLine("<user> - User name parameter for the new ACL entry");
@@ -405,6 +405,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 			System.Console.WriteLine("[realm_config] - Specifies that the realm configuration permission should be added");
 			System.Console.WriteLine("[manage_channels] - Specifies that the manage channels permission should be added");
 			System.Console.WriteLine("[manage_joins] - Specifies that the manage joins permission should be added");
+			System.Console.WriteLine("[manage_realm] - Specifies that the manage realm permission should be added");
 			System.Console.WriteLine("[override_connections] - Specifies that the override connections permission should be added");
 		}
 	}

@@ -97,5 +97,19 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 			int refusal = output.IndexOf("Realm C already has an ACL entry for bob@hostA");
 			Assert.InRange(refusal, 0, output.IndexOf("Added ACL for B"));
 		}
+
+		[Fact]
+		public void usageNamesEveryWord()
+		{
+			(int code, String output) = run("nsp://localhost:9000", "bob");
+			Assert.Equal(1, code);
+			String[] lines = output.Split('\n');
+			String usage = lines.First(line => line.StartsWith("naddrealmacl "));
+			foreach (String word in new[] { "-r", "list_acl", "modify_acl", "full", "access_realm", "realm_admin", "realm_config", "manage_channels", "manage_joins", "manage_realm", "override_connections" })
+			{
+				Assert.Contains("[" + word + "]", usage);
+				Assert.Contains(lines, line => line.StartsWith("[" + word + "] - Specifies"));
+			}
+		}
 	}
 }
