@@ -103,14 +103,20 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				{
 					traverse(node);
 				}
-				//Close the namespace node
-				node.close();
 			}
 			catch (System.Exception e)
 			{
 				// Any failure while connecting, adding or traversing ends up here, and only the
 				// message is printed.
 				System.Console.WriteLine(e.Message);
+			}
+			finally
+			{
+				//Close the namespace node, also when the user is not authorised or a step failed
+				if (node != null)
+				{
+					node.close();
+				}
 			}
 		}
 		
@@ -139,17 +145,17 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 						// between nodes.
 						nRealmACLEntry entry = createNewACLEntry(name, host);
 						rn.addRealmACLEntry(entry);
+						System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
+						System.Console.WriteLine("Added ACL for " + rn.Name);
+						System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
+						// This prints the flags parsed from the arguments, not permissions read back
+						// from the server.
+						dump();
 					}
 					catch (System.Exception e)
 					{
 						System.Console.WriteLine(e.Message);
 					}
-					System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
-					System.Console.WriteLine("Added ACL for " + rn.Name);
-					System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
-					// This prints the flags parsed from the arguments, not permissions read back
-					// from the server.
-					dump();
 					traverse(rn);
 				}
 				else if (o is nContainer)
@@ -183,20 +189,21 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 						{
 							nRealmACLEntry entry = createNewACLEntry(name, host);
 							rn.addRealmACLEntry(entry);
+							System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
+							System.Console.WriteLine("Added ACL for " + rn.Name);
+							System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
+							dump();
 						}
 						catch (System.Exception e)
 						{
 							System.Console.WriteLine(e.Message);
 						}
-						System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
-						System.Console.WriteLine("Added ACL for " + rn.Name);
-						System.Console.WriteLine("~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~");
-						dump();
+						traverse(rn);
 					}
 					else if (o is nContainer)
 					{
 						// Containers can nest, so recursion continues until only realm nodes or
-						// empty containers remain.
+						// empty containers remain; a realm node's own namespace is walked by traverse.
 						searchNode(((nContainer) o).getNodes());
 					}
 				}
@@ -215,8 +222,8 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 		{
 			nRealmACLEntry entry = null;
 			
-			// Only nAdminIllegalArgumentException is caught here. The method then returns null,
-			// and other exceptions reach the caller.
+			// An nAdminIllegalArgumentException is passed on like any other exception, and the
+			// caller prints it, so no null or half-set entry is ever added.
 			try
 			{
 				entry = new nRealmACLEntry(p_name, p_host);
@@ -224,9 +231,9 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				// they stand when it is created.
 				setPermissions(entry);
 			}
-			catch (nAdminIllegalArgumentException e)
+			catch (nAdminIllegalArgumentException)
 			{
-				System.Console.WriteLine(e.Message);
+				throw;
 			}
 			return entry;
 		}

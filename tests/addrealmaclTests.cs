@@ -87,15 +87,17 @@ namespace com.lanritro.nirvana.nAdminAPI.apps.tests
 			realm(9001, "name A", "node nsp://localhost:9011");
 			realm(9011, "name A1");
 			realm(9003, "name C", "acl bob@hostA full");
-			realm(9002, "name B");
+			realm(9002, "name B", "node nsp://localhost:9012");
+			realm(9012, "name B1");
 			String output = run("nsp://localhost:9000", "bob", "hostA", "list_acl", "-r").Item2;
-			foreach (int port in new[] { 9000, 9001, 9011, 9002 })
+			foreach (int port in new[] { 9000, 9001, 9011, 9002, 9012 })
 			{
 				Assert.Equal("acl bob@hostA list_acl", read(port).Last());
 			}
 			Assert.Equal(new[] { "name C", "acl bob@hostA full" }, read(9003));
 			int refusal = output.IndexOf("Realm C already has an ACL entry for bob@hostA");
 			Assert.InRange(refusal, 0, output.IndexOf("Added ACL for B"));
+			Assert.DoesNotContain("Added ACL for C", output);
 		}
 
 		[Fact]
