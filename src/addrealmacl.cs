@@ -220,21 +220,12 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 		/// <returns> the created ACL entry</returns>
 		public virtual nRealmACLEntry createNewACLEntry(String p_name, String p_host)
 		{
-			nRealmACLEntry entry = null;
-			
 			// An nAdminIllegalArgumentException is passed on like any other exception, and the
 			// caller prints it, so no null or half-set entry is ever added.
-			try
-			{
-				entry = new nRealmACLEntry(p_name, p_host);
-				// Permissions are applied after construction, so the entry carries the flags as
-				// they stand when it is created.
-				setPermissions(entry);
-			}
-			catch (nAdminIllegalArgumentException)
-			{
-				throw;
-			}
+			nRealmACLEntry entry = new nRealmACLEntry(p_name, p_host);
+			// Permissions are applied after construction, so the entry carries the flags as
+			// they stand when it is created.
+			setPermissions(entry);
 			return entry;
 		}
 		
