@@ -17,14 +17,14 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 		private String name;
 		/// <summary> The host parameter for the new ACL entry</summary>
 		private String host;
-		/// <summary> Specifies whether recursive traversal of the nnamespace should be done</summary>
+		/// <summary> Specifies whether recursive traversal of the namespace should be done</summary>
 		private bool recursive = false;
 		
 		/// <summary>The list acl permission</summary>
 		private bool canListAcl = false;
 		/// <summary>The modify acl permission</summary>
 		private bool canModifyAcl = false;
-		/// <summary>The fullpermissions</summary>
+		/// <summary>The full permissions</summary>
 		private bool fullPrivileges = false;
 		
 		/// <summary>The realm access permission</summary>
@@ -67,7 +67,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				
 				node = new nRealmNode(attr);
 				
-				//Check whether the user is autorised
+				//Check whether the user is authorised
 				if (!node.isAuthorised())
 				{
 					//End the program if authentication fails
@@ -121,7 +121,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 		}
 		
 		/// <summary>Recursive method which traverses the namespace tree and calls itself while a realm node is found</summary>
-		/// <param name="p_node">The namepace node which is being traversed</param>
+		/// <param name="p_node">The namespace node which is being traversed</param>
 		/// <returns> The nRealmNode structure</returns>
 		public virtual nRealmNode traverse(nRealmNode p_node)
 		{
@@ -214,7 +214,7 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 			}
 		}
 		
-		/// <summary> Creates and populates tan nRealmACLEntry instance with name ,host and privilleges</summary>
+		/// <summary> Creates and populates an nRealmACLEntry instance with name, host and privileges</summary>
 		/// <param name="p_name">the user name</param>
 		/// <param name="p_host"> the host name</param>
 		/// <returns> the created ACL entry</returns>
@@ -301,8 +301,8 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				Environment.Exit(1);
 			}
 
-            // Get the Name param for the ACL
-            name = args[1];
+			// Get the Name param for the ACL
+			name = args[1];
 			if (name == null)
 			{
 				// Display Usage Info
@@ -310,8 +310,8 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				Environment.Exit(1);
 			}
 
-            // Get the host param for the ACL
-            host = args[2];
+			// Get the host param for the ACL
+			host = args[2];
 			if (host == null)
 			{
 				// Display Usage Info
@@ -373,8 +373,8 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 			}
 		}
 		
-		/// <summary> The main method of the addrealmacl calss</summary>
-		/// <param name="args">command line parameteres</param>
+		/// <summary> The main method of the addrealmacl class</summary>
+		/// <param name="args">command line parameters</param>
 		private static void  Main(System.String[] args)
 		{
 			new addrealmacl(args);
