@@ -160,10 +160,9 @@ namespace com.lanritro.nirvana.nAdminAPI.apps
 				}
 				else if (o is nContainer)
 				{
-					nContainer cn = (nContainer) o;
 					// Containers are not realms themselves, so only the realm nodes inside them
 					// receive the entry.
-					searchNode(cn.getNodes());
+					searchNode(((nContainer) o).getNodes());
 				}
 			}
 			return null;
